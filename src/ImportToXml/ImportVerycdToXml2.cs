@@ -1,0 +1,580 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+using System.Collections.Generic;
+
+using CyraFen.CyraFenEditor;
+using Common = ICSharpCode.SharpDevelop;
+
+namespace CyraFen.SeldaZa
+{
+    public class ImportVerycdToXml2 : ImportItemToXml
+    {
+        const string verycdUrl = "http://lib.verycd.com/archive/";
+        class VerycdItem
+        {
+            public string category;
+            public string publishtime;
+            public string title;
+            public string url;
+        }
+        int count=0;
+        System.DateTime m_dt1;
+        ArrayList m_PageList = new ArrayList();
+        ArrayList m_BigCategoryList = new ArrayList();
+        ArrayList m_CategoryList = new ArrayList();
+        ArrayList m_VerycdUrlList = new ArrayList();
+        ArrayList m_VerycdTitleList = new ArrayList();
+        ArrayList m_VerycdList = new ArrayList();
+   
+        public ImportVerycdToXml2(string fileType)
+            : base(fileType)
+        {
+            this.RecordsetType = "*.htm";
+        }
+        public ImportVerycdToXml2(string fileType, string source)
+            : base(fileType,source)
+        {
+            this.RecordsetType = fileType;
+            this.Source = source;
+        }
+
+
+        protected override string ReadXml()
+        {
+            try
+            {
+
+                m_dt1 = System.DateTime.Now;
+                this.Source = verycdUrl;
+                string url = this.Source;
+
+                Common.StatusBarService.SetMessage("Visiting - " + url);
+                string strUTF8 = WebRequestGetAsync.ExecuteEx(url, "utf-8");
+                string strXml = TrimPageList(strUTF8);
+                System.Xml.XmlDocument xmldoc = new System.Xml.XmlDocument();
+                try
+                {
+                    xmldoc.LoadXml(strXml);
+                    foreach (System.Xml.XmlElement xmlEle1 in xmldoc.DocumentElement.ChildNodes)
+                    {
+
+                        if (xmlEle1.Name == "a" && xmlEle1.Attributes["href"] != null)
+                        {
+                            string strUrl = xmlEle1.Attributes["href"].Value.ToString();
+                            m_PageList.Add(verycdUrl + strUrl);
+
+
+                        }
+                    }
+                    Common.StatusBarService.SetMessage("Found " + m_PageList.Count.ToString() + " html files.");
+                }
+                catch (Exception Exc)
+                {
+
+                    Common.StatusBarService.SetMessage("Error: " + Exc.Message);
+
+                }
+                return url;
+            }
+            catch (Exception Exc)
+            {
+
+                Common.StatusBarService.SetMessage("Error: " + Exc.Message);
+                return null;
+            }
+        }
+        protected override void BuildXml()
+        {
+            try
+            {
+                if (m_PageList.Count > 0)
+                {
+                    Queue q = new Queue();
+                    for (int i = 0; i < 1; i++)
+                    {
+                        q.Enqueue(m_PageList[i].ToString());
+                    }
+                    Hashtable Result = null;
+                    MultiTaskPool.DoCallBack CallTrimPageList = new MultiTaskPool.DoCallBack(DelegateMessage);
+                    MultiTaskPool.ParseCallBack LogicTrimPageList = new MultiTaskPool.ParseCallBack(Static_TrimResourceList);
+                    Result = MultiTaskPool.Execute(q, LogicTrimPageList, CallTrimPageList);
+
+                    this.callEventCount = 0;
+                    if (Result != null && Result.Count > 0)
+                    {
+                        IDictionaryEnumerator iDictionaryEnumerator = Result.GetEnumerator();
+                        while (iDictionaryEnumerator.MoveNext())
+                        {
+                            try
+                            {
+                                if (iDictionaryEnumerator.Value == null)
+                                {
+                                    continue;
+                                }
+                                string strXml = iDictionaryEnumerator.Value.ToString();
+                                if (string.IsNullOrEmpty(strXml))
+                                {
+                                    continue;
+                                }
+
+                                System.Xml.XmlDocument xmldoc = new System.Xml.XmlDocument();
+                                xmldoc.LoadXml(strXml);
+                                foreach (System.Xml.XmlElement xmlEle1 in xmldoc.DocumentElement.ChildNodes)
+                                {
+                                    if (xmlEle1.Name == "a" && xmlEle1.Attributes["href"] != null)
+                                    {
+                                        string strUrl = xmlEle1.Attributes["href"].Value.ToString();
+                                        m_VerycdUrlList.Add(strUrl);
+                                        m_VerycdTitleList.Add(xmlEle1.InnerText);
+                                        this.callEventCount++;
+                                        string strInfo = strUrl + " - " + xmlEle1.InnerText;
+                                        OnImportItemChange(new ImportItemEventArgs(strInfo, this.callEventCount));
+                                    }
+                                    
+                                }
+                                CyraFenProgressBar.progressBar.Value = 0;
+
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
+
+                    }
+
+                   
+                    Common.StatusBarService.SetMessage(m_VerycdUrlList.Count.ToString()+" items are importing, please wait...");
+                    Queue qq = new Queue();
+                    for (int i=0;i<m_VerycdUrlList.Count;i++)
+                    {
+                        qq.Enqueue(m_VerycdUrlList[i].ToString());
+                    }
+                    Hashtable ResultQuestion = null;
+                    MultiTaskPool.DoCallBack CallTrimResourceInformation = new MultiTaskPool.DoCallBack(DelegateMessage);
+                    MultiTaskPool.ParseCallBack LogicTrimResourceInformation = new MultiTaskPool.ParseCallBack(Static_TrimResourceInformation);
+                    ResultQuestion = MultiTaskPool.Execute(qq, LogicTrimResourceInformation, CallTrimResourceInformation);
+
+                    System.Windows.Forms.Application.DoEvents();
+                    this.callEventCount = 0;
+                    if (ResultQuestion != null && ResultQuestion.Count > 0)
+                    {
+                        for(int i=0;i<m_VerycdUrlList.Count;i++)
+                        {
+                            try
+                            {
+                                string url = m_VerycdUrlList[i].ToString();
+                                string strResult = ResultQuestion[url] as string;
+
+
+                                if (string.IsNullOrEmpty(strResult))
+                                {
+                                    continue;
+                                }
+
+       
+                                System.Xml.XmlDocument xmldoc = new System.Xml.XmlDocument();
+                                xmldoc.LoadXml(strResult);
+                                VerycdItem item = new VerycdItem();
+                                item.title=m_VerycdTitleList[i].ToString();
+                                item.url = m_VerycdUrlList[i].ToString();
+                                int j=0;
+                                foreach (System.Xml.XmlElement xmlEle1 in xmldoc.DocumentElement.ChildNodes)
+                                {
+                                    j++;
+                                    if(j==2)
+                                    {
+                                        item.category=xmlEle1.InnerText;
+                                    }
+                                    if (j == 6)
+                                    {
+                                        item.publishtime = xmlEle1.InnerText;
+                                        break;
+
+                                    }
+
+                                }
+                                AddVerycdItem(item);
+                                this.callEventCount++;
+                                string sInfo = " - " + m_VerycdUrlList.Count + " " + item.url + " - " + item.title;
+                                OnImportItemChange(new ImportItemEventArgs(sInfo, this.callEventCount));
+                            }
+                            catch(Exception exc)
+                            {
+                                Common.StatusBarService.SetMessage("Error: " + exc.Message);
+                            }
+                        }
+                        
+                        WriteToXml();
+                        
+                    }
+                    
+                }
+            }
+            catch (Exception Exc)
+            {
+
+                Common.StatusBarService.SetMessage("Error: " + Exc.Message);
+
+            }
+            finally
+            {
+                CyraFenProgressBar.progressBar.Value = 0;
+                CyraFenProgressBar.progressBar.Visible = false;
+            }
+        }
+
+        private void WriteToXml()
+        {
+            try
+            {
+                this.callEventCount = 0;
+                this.strXml = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" + this.strXml + t;
+                // Create outer nodes
+                this.strXml = this.strXml + "<Folder name=\"VeryCD\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                if (m_BigCategoryList == null || m_BigCategoryList.Count == 0 || m_CategoryList == null || m_CategoryList.Count == 0 || m_VerycdList == null || m_VerycdList.Count == 0)
+                {
+                    this.strXml = this.strXml + "</Folder>" + t;
+                    MsgBox.Show(" No VeryCD records are imported.",Msg.Information);
+                    return;
+                }
+                for (int i = 0; i < m_BigCategoryList.Count; i++)
+                {
+                    string strBig = m_BigCategoryList[i].ToString();
+                    this.strXml = this.strXml + "<Folder name=\"" +strBig + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                    for (int j = 0; j < m_CategoryList.Count; j++)
+                    {
+                        string strCategory = m_CategoryList[j].ToString();
+                        int n=strCategory.IndexOf("/")+1;
+                        
+                        string strLittle = strCategory.Substring(n, strCategory.Length-n);
+                        string strBig2 = strCategory.Substring(0, n-1);
+                        if(strBig2==strBig)
+                        {
+                            this.strXml = this.strXml + "<Folder name=\"" + strLittle + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                          
+
+                            string strColumnList = "publishtime|title|url";
+                            this.strXml = this.strXml + "<Recordset name=\"" + strLittle + "\" type=\"" + this.RecordsetType + "\" time=\"" + CyraFenUtility.NewTimeId() + "\" columnlist=\"" + strColumnList + "\">" + t;
+
+                            for (int k = 0; k < m_VerycdList.Count; k++)
+                            {
+                                VerycdItem item = m_VerycdList[k]as VerycdItem;
+                                item.title = DoXmlFilter(item.title);
+                                if (item.category == strBig+"/"+strLittle)
+                                {
+                                    string sInfo = "";
+
+                                    sInfo = sInfo + "<Fields name=\"Rayfields\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+
+
+                                    sInfo = sInfo + "<Field name=\"publishtime\" type=\"string\">" + item.publishtime + "</Field>" + t;
+                                    sInfo = sInfo + "<Field name=\"title\" type=\"string\">" + item.title + "</Field>" + t;
+                                    sInfo = sInfo + "<Field name=\"url\" type=\"string\">" + item.url + "</Field>" + t;
+                                    sInfo = sInfo + "</Fields>" + t;
+                                    this.strXml = this.strXml + sInfo;
+
+
+                                    this.callEventCount++;
+                                    string info = this.callEventCount.ToString() + " - " + item.title;
+                                    OnImportItemChange(new ImportItemEventArgs(info, this.callEventCount));
+                                    System.Windows.Forms.Application.DoEvents();
+                                }
+                            }
+                            this.strXml = this.strXml + "</Recordset>" + t;
+                            this.strXml = this.strXml + "</Folder>" + t;
+
+                        }
+                        
+                    }
+                    this.strXml = this.strXml + "</Folder>" + t;
+                }
+
+                this.strXml = this.strXml + "</Folder>" + t;
+
+                TimeSpan t1 = System.DateTime.Now - m_dt1;
+                MessageBox.Show(callEventCount.ToString() + " of " + m_VerycdList.Count + " VeryCD records are imported. (" + t1.TotalMinutes.ToString() + " minutes)", "CyraFen");
+            }
+            catch (Exception Exc)
+            {
+
+                Common.StatusBarService.SetMessage("Error: " + Exc.Message);
+                CyraFenProgressBar.progressBar.Value = 0;
+
+            }
+        }
+
+        private void DumpVerycdList()
+        {
+
+            for (int i = 0; i < m_BigCategoryList.Count; i++)
+            {
+                for (int j = 0; j < m_CategoryList.Count; j++)
+                {
+                    string category = m_CategoryList[j].ToString();
+                    string bigCategory = category.Substring(0, category.IndexOf("/"));
+                    if (bigCategory == m_BigCategoryList[i].ToString())
+                    {
+                        for (int k = 0; k < m_VerycdList.Count; k++)
+                        {
+                            VerycdItem item = m_VerycdList[k] as VerycdItem;
+                            if (item.category == category)
+                            {
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        private string DoXmlFilter(string s)
+        {
+            s = s.Replace ("&", "※") ;
+            s = s.Replace("<", "（");
+            s = s.Replace(">", "）");
+            s = s.Replace("'", "‘");
+            s = s.Replace("\"", "“");
+
+
+            return s;
+        }
+        private bool ValidateXml(string s)
+        {
+
+            return true;
+        }
+
+        private void AddVerycdItem(VerycdItem item)
+        {
+            item.category=item.category.Trim();
+            item.publishtime = item.publishtime.Trim();
+            item.title = item.title.Trim();
+            item.url = item.url.Trim();
+            m_VerycdList.Add(item);
+            count++;
+            bool isFind = false;
+            for (int i = 0; i < m_BigCategoryList.Count; i++)
+            {
+                string strBigCaregory = item.category.Substring(0, item.category.IndexOf("/"));
+                if (strBigCaregory == m_BigCategoryList[i].ToString())
+                {
+                    isFind = true;
+                    break;
+                }
+            }
+            if (!isFind)
+            {
+                string strBigCaregory = item.category.Substring(0, item.category.IndexOf("/"));
+                m_BigCategoryList.Add(strBigCaregory);
+            }
+            m_BigCategoryList.Sort();
+
+            isFind = false;
+            for (int i = 0; i < m_CategoryList.Count; i++)
+            {
+
+                if (item.category == m_CategoryList[i].ToString())
+                {
+                    isFind = true;
+                    break;
+                }
+            }
+            if (!isFind)
+            {
+                m_CategoryList.Add(item.category);
+            }
+            m_CategoryList.Sort();
+        }
+        private void ParseResourceInformation(string sTitle, string sUrl)
+        {           
+            VerycdItem item = new VerycdItem();
+            item.title = sTitle;
+            item.url = sUrl;
+            
+            try
+            {
+                    string strHtml = WebRequestGetAsync.ExecuteEx(sUrl, "utf-8");
+                    
+                    string strXml = TrimResourceInformation(strHtml);
+                    if(strXml==null||strXml=="")
+                    {
+                        return;
+                    }
+                    System.Xml.XmlDocument xmldoc = new System.Xml.XmlDocument();
+                    try
+                    {
+                        xmldoc.LoadXml(strXml);
+                        int i = 0;
+                        foreach (System.Xml.XmlElement xmlEle1 in xmldoc.DocumentElement.ChildNodes)
+                        {
+                            i++;
+                            if (i == 2)
+                            {
+                                item.category = xmlEle1.InnerText;
+                            }
+                            if (i == 6)
+                            {
+                                item.publishtime = xmlEle1.InnerText;
+                                break;
+                            }
+                        }
+                        AddVerycdItem(item);
+                        string strFile = "c:\\verycd\\" + sTitle + ".mht";
+                    }
+                    catch (Exception Exc)
+                    {
+                        Common.StatusBarService.SetMessage("Error: " + Exc.Message);
+                    }
+
+                
+            }
+            catch (Exception Exc)
+            {
+                Common.StatusBarService.SetMessage("Error: " + Exc.Message);
+            }
+
+        }
+
+
+        #region Mutithread
+        //MultiThread
+        private static void DelegateMessage(string s)
+        {
+            try
+            {
+                Common.StatusBarService.SetMessage(s);
+                System.Windows.Forms.Application.DoEvents();
+
+            }
+            catch (Exception)
+            {
+            }
+
+        }
+        private static string Static_TrimResourceList(string s)
+        {
+            if (s == null || s == "")
+            {
+                return null;
+            }
+            string strXml = null;
+            try
+            {
+                int i1 = s.IndexOf("<html");
+                string strHtml = s.Substring(i1, s.Length - i1);
+                strXml = "<?xml version='1.0' encoding='utf-8'?>" + strHtml;
+                int i2 = strXml.IndexOf("<ol id=\"archiveResourceList\"");
+                strXml = strXml.Substring(i2, strXml.Length - i2);
+                int i5 = strXml.IndexOf("<div");
+                strXml = strXml.Substring(0, i5 - 1);
+                strXml = strXml.Replace("\n", "");
+                strXml = strXml.Replace("<li>", "");
+                strXml = strXml.Replace("</li>", "");
+
+
+            }
+            catch (Exception)
+            {
+                strXml = null;
+            }
+            return strXml;
+        }
+        private static string Static_TrimResourceInformation(string s)
+        {
+            if (s == null || s == "")
+            {
+                return null;
+            }
+            string strXml = null;
+            try
+            {
+                int i1 = s.IndexOf("<html");
+                string strHtml = s.Substring(i1, s.Length - i1);
+                strXml = "<?xml version='1.0' encoding='utf-8'?>" + strHtml;
+                int i2 = strXml.IndexOf("<dl id=\"resourceInformation\">");
+                if(i2==-1)
+                {
+                    return null;
+                }
+                strXml = strXml.Substring(i2, strXml.Length - i2);
+                int i5 = strXml.IndexOf("<dt>最新更新时间");
+                if(i5==-1)
+                {
+                    return null;
+                }
+                strXml = strXml.Substring(0, i5-1);
+                
+                strXml = strXml.Replace("\n", "");
+
+
+                strXml = strXml + "</dl>";
+            }
+            catch (Exception)
+            {
+                strXml = null;
+            }
+            return strXml;
+        }
+      
+
+        #endregion
+
+        #region TrimUri
+        private string TrimResourceInformation(string s)
+        {
+
+            int i1 = s.IndexOf("<html");
+            string strHtml = s.Substring(i1, s.Length - i1);
+            string strXml = "<?xml version='1.0' encoding='utf-8'?>" + strHtml;
+            int i2 = strXml.IndexOf("<dl id=\"resourceInformation\">");
+            if (i2 == -1)
+            {
+                return null;
+            }
+            strXml = strXml.Substring(i2, strXml.Length - i2);
+            int i5 = strXml.IndexOf("<dt>最新更新时间");
+            if (i5 == -1)
+            {
+                return null;
+            }
+            strXml = strXml.Substring(0, i5 - 1);
+
+            strXml = strXml.Replace("\n", "");
+
+            strXml = strXml + "</dl>";
+            return strXml;
+        }
+
+
+        string TrimPageList(string s)
+        {
+
+            int i1 = s.IndexOf("<html");
+            string strHtml = s.Substring(i1, s.Length - i1);
+            string strXml = "<?xml version='1.0' encoding='utf-8'?>" + strHtml;
+            int i2 = strXml.IndexOf("<dl id=\"archivePageList\">");
+            strXml = strXml.Substring(i2, strXml.Length - i2);
+            int i5 = strXml.IndexOf("</div>");
+            strXml = strXml.Substring(0, i5 - 1);
+            strXml = strXml.Replace("\n", "");
+            strXml = strXml.Replace("<dd>", "");
+            strXml = strXml.Replace("</dd>", "");
+            return strXml;
+        }
+        private string TrimResourceList(string s)
+        {
+
+            int i1 = s.IndexOf("<html");
+            string strHtml = s.Substring(i1, s.Length - i1);
+            string strXml = "<?xml version='1.0' encoding='utf-8'?>" + strHtml;
+            int i2 = strXml.IndexOf("<ol id=\"archiveResourceList\"");
+            strXml = strXml.Substring(i2, strXml.Length - i2);
+            int i5 = strXml.IndexOf("<div");
+            strXml = strXml.Substring(0, i5 - 1);
+            strXml = strXml.Replace("\n", "");
+            strXml = strXml.Replace("<li>", "");
+            strXml = strXml.Replace("</li>", "");
+            return strXml;
+        }
+        #endregion
+    }
+}
