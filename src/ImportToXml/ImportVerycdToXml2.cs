@@ -18,6 +18,7 @@ namespace CyraFen.SeldaZa
             public string title;
             public string url;
         }
+        const string t = "\r\n";
         int count=0;
         System.DateTime m_dt1;
         ArrayList m_PageList = new ArrayList();

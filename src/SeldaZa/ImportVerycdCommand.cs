@@ -39,14 +39,14 @@ namespace CyraFen.SeldaZa
             dialog.Show();
         }
 
-        private int GetIndexFromSetting()
+        internal static int GetIndexFromSetting()
         {
             ICSharpCode.Core.Properties properties = PropertyService.Get<ICSharpCode.Core.Properties>("CyraFen", new ICSharpCode.Core.Properties());
 
             return Convert.ToInt32(properties.Get<string>("CyraFen.Verycd.Index", "0"));
         }
 
-        private void SaveIndexToSetting(int v)
+        internal static void SaveIndexToSetting(int v)
         {
             ICSharpCode.Core.Properties properties = PropertyService.Get<ICSharpCode.Core.Properties>("CyraFen", new ICSharpCode.Core.Properties());
             properties.Set<string>("CyraFen.Verycd.Index", v.ToString());

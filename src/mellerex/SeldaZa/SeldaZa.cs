@@ -6,7 +6,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml;
-using ICSharpCode.Core.WinForms;
 using CyraFen.CyraFenEditor;
 using ICSharpCode.SharpDevelop.Gui;
 using ICSharpCode.SharpDevelop;
@@ -279,7 +278,7 @@ namespace CyraFen.SeldaZa
 			//处理日历数据
 			ImportCalendarToXml excelimporttoxml = new ImportCalendarToXml(FileType,columnList);
 			excelimporttoxml.ImportItemEvent += new ImportItemEventHandler(OnImportItemChange);
-			string strXml = excelimporttoxml.Load();
+			string strXml = excelimporttoxml.LoadXml();
 
 			//需要符合标准"<?xml version='1.0'?>"
 			XmlDocument xmldoc1 = new XmlDocument();

@@ -8,7 +8,6 @@ using ICSharpCode.Core;
 
 using ICSharpCode.SharpDevelop;
 using ICSharpCode.SharpDevelop.Gui;
-using ICSharpCode.SharpDevelop.Project;
 using Raccoom.Xml;
 
 using iTextSharp.text;
@@ -98,7 +97,7 @@ namespace CyraFen.SeldaZa
 					Application.DoEvents();
 				}
 
-				pdfDocument = new Document(PageSize.LETTER);
+				pdfDocument = new Document(PageSize.Letter);
 				PdfWriter pdfWriter = PdfWriter.GetInstance(pdfDocument, new FileStream(filename, FileMode.Create));
 
 				// set the page properties
@@ -280,9 +279,9 @@ namespace CyraFen.SeldaZa
 						
 						PdfPTable table = new PdfPTable(1);
 						table.HorizontalAlignment = Element.ALIGN_CENTER;
-						Image image = Image.GetInstance(sHtmlPageImage);
+						Image image = Image.GetInstance(new Uri(sHtmlPageImage));
 						PdfPCell cell = new PdfPCell(image);
-						cell.BorderColor=BaseColor.LIGHT_GRAY;
+						cell.BorderColor=BaseColor.LightGray;
 						table.AddCell(cell);
 						section.Add(table);
 						
@@ -484,7 +483,7 @@ namespace CyraFen.SeldaZa
 		    }
 		   else {
 
-                iTextSharp.text.Font newfont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.COURIER, myfont.Size, iTextSharp.text.Font.NORMAL);
+                iTextSharp.text.Font newfont = new iTextSharp.text.Font(iTextSharp.text.Font.COURIER, myfont.Size, iTextSharp.text.Font.NORMAL);
                 newfont.Color = new BaseColor(mycolor);
 
                 return newfont;

@@ -2,7 +2,6 @@ using System.ComponentModel;
 
 using System.Drawing;
 using ICSharpCode.SharpDevelop.Gui;
-using ICSharpCode.SharpDevelop.Project;
 using Raccoom.Xml;
 using CyraFen.CyraFenEditor;
 
