@@ -29,7 +29,17 @@ namespace CyraFen.SeldaZa
         string Read(string url, RequestState state)
         {
             state.Request = WebRequest.Create(url);
-            state.Request.BeginGetResponse(RespCallback, state);
+            // Mono's request continues on the caller's context: begin it without the UI's, which is blocked below.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                state.Request.BeginGetResponse(RespCallback, state);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
             allDone.WaitOne();
             if (error != null)
             {
