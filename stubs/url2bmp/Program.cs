@@ -21,7 +21,7 @@ class Url2Bmp
             Console.Error.WriteLine("usage: url2bmp -file FILE [-bx W] [-by H] -url URL");
             return 1;
         }
-        using (Bitmap bitmap = new Bitmap(width, height))
+        using (Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
         {
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {

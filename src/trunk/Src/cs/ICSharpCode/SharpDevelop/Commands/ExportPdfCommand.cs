@@ -280,7 +280,7 @@ namespace CyraFen.SeldaZa
 						PdfPTable table = new PdfPTable(1);
 						table.HorizontalAlignment = Element.ALIGN_CENTER;
 						Image image = Image.GetInstance(new Uri(sHtmlPageImage));
-						PdfPCell cell = new PdfPCell(image);
+						PdfPCell cell = new PdfPCell(image, true);
 						cell.BorderColor=BaseColor.LightGray;
 						table.AddCell(cell);
 						section.Add(table);
