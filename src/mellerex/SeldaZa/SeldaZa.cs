@@ -140,7 +140,7 @@ namespace CyraFen.SeldaZa
 				foreach(DirectoryInfo childDirectory in dirinfo.GetDirectories()){
 					callEventCount++;
 					OnImportFileChange(new ImportFileEventArgs(childDirectory.Name + "(" + childDirectory.FullName + ")",callEventCount));
-					string Name = childDirectory.Name.Replace("&", "&amp;");
+					string Name = childDirectory.Name;
 					
 					XmlNode xmlNodeFolder = CyraFenUtility.AddFolderNode(xmlDoc, Name);
 					xmlNode.AppendChild(xmlNodeFolder);
@@ -181,8 +181,6 @@ namespace CyraFen.SeldaZa
 				if(dirInfo.GetFiles(FileFilterType).Length>0){
 					foreach(FileInfo file in dirInfo.GetFiles(FileFilterType)){
 						string subject = file.Name;
-						//处理&字符
-						subject = subject.Replace("&", "&amp;");
 						//处理后缀
 						string Extension = "";
 						if (file.Extension!=null && file.Extension.ToString().Trim()!="") {
