@@ -17,7 +17,7 @@ namespace CyraFen.SeldaZa
 
         public static Hashtable Execute(Queue urls, ParseCallBack parse, DoCallBack call)
         {
-            Queue work = Queue.Synchronized(new Queue(urls));
+            Queue work = new Queue(urls);
             Queue messages = Queue.Synchronized(new Queue());
             Hashtable result = Hashtable.Synchronized(new Hashtable());
             int total = work.Count;
@@ -30,7 +30,7 @@ namespace CyraFen.SeldaZa
                     while (true)
                     {
                         string url;
-                        lock (work.SyncRoot)
+                        lock (work)
                         {
                             if (work.Count == 0) return;
                             url = (string)work.Dequeue();
