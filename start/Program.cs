@@ -15,6 +15,8 @@ namespace CyraFen
         {
             DefaultWorkbench workbench = new DefaultWorkbench();
             WorkbenchSingleton.Workbench = workbench;
+            // reading the data folder creates it: the PDF export writes there before any import has run
+            _ = CyraFenService.DefaultFilePath;
             workbench.AddPad(new PadDescriptor(typeof(CyraFenPad), "CyraFen"));
 
             ToolStripMenuItem menu = new ToolStripMenuItem("File");
