@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using ICSharpCode.Core;
 
 namespace ICSharpCode.SharpDevelop.Gui
 {
@@ -57,6 +58,7 @@ namespace ICSharpCode.SharpDevelop.Gui
 
         public DefaultWorkbench()
         {
+            PropertyService.Load();
             Text = "CyraFen";
             Width = 800;
             Height = 600;
@@ -69,6 +71,12 @@ namespace ICSharpCode.SharpDevelop.Gui
             Controls.Add(statusStrip);
             Controls.Add(MainMenu);
             MainMenuStrip = MainMenu;
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            PropertyService.Save();
+            base.OnFormClosed(e);
         }
 
         public void AddPad(PadDescriptor pad)

@@ -23,6 +23,11 @@ namespace CyraFen.Tests
         {
             workbench = Program.CreateWorkbench(new string[0]);
             File.Delete(Path.Combine(CyraFenService.DefaultFilePath, "verycd.xml"));
+            string saved = Path.Combine(Application.StartupPath, "..", "data", "properties.xml");
+            if (File.Exists(saved))
+            {
+                File.Delete(saved);
+            }
             Settings.Set("CyraFen.Verycd.Index", "0");
             Ui.Click(workbench, "Import VeryCD");
             return Application.OpenForms.OfType<ImportVerycdForm>().Last();
@@ -56,6 +61,11 @@ namespace CyraFen.Tests
             Assert.Equal(2, doc.SelectNodes("/Folder[@name='VeryCD']/Folder/Folder[@name='流行']/Recordset/Fields").Count);
             Assert.Contains("Film One 动作片", File.ReadAllText(file));
             Assert.Equal("4", Settings.Get("CyraFen.Verycd.Index", ""));
+            // the index is saved when the main window closes and loaded again at the next start
+            workbench.Show();
+            workbench.Close();
+            Settings.Set("CyraFen.Verycd.Index", "0");
+            workbench = Program.CreateWorkbench(new string[0]);
 
             string archive = Path.Combine(pages, "lib.verycd.com", "archive");
             File.WriteAllText(Path.Combine(archive, "index.html"), File.ReadAllText(Path.Combine(archive, "index.html"))
