@@ -55,6 +55,7 @@ namespace CyraFen.SeldaZa
         public string Load()
         {
             strFavoritesPath = GetFavoritesPath();
+            strXml = "";
             RefreshFavorites();
             strXml = "<?xml version=\"1.0\" ?><" + CyraFenConst.Folder + " " + CyraFenConst.Name + "='" + CyraFenConst.CyraFen + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "'>" + strXml + "</" + CyraFenConst.Folder + ">";
             return strXml;
@@ -92,14 +93,21 @@ namespace CyraFen.SeldaZa
                     OnFavoriteChange(new FavoriteEventArgs(subDir.Name + "(" + subDir.FullName + ")", callEventCount));
                     string strDir = subDir.Name.Replace("&", "&amp;").Replace("'", "&apos;");
                     strXml = strXml + "<" + CyraFenConst.Folder + " " + CyraFenConst.Name + "='" + strDir + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "'>" + t;
-                
-                    if (subDir.GetDirectories().Length == 0)
+                    try
                     {
-                        LoadFavoritesFromPath(subDir.FullName);
+                        if (subDir.GetDirectories().Length == 0)
+                        {
+                            LoadFavoritesFromPath(subDir.FullName);
+                        }
+                        else
+                        {
+                            LoadFavoritesFromFolder(subDir);
+                        }
                     }
-                    else
+                    catch (Exception Exc)
                     {
-                        LoadFavoritesFromFolder(subDir);
+                        // the folder stays closed and the next ones are still read
+                        MsgBox.Show(Exc.Message, Msg.Error);
                     }
 
                     strXml = strXml + "</" + CyraFenConst.Folder + ">" + t;

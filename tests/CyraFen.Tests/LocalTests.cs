@@ -51,6 +51,26 @@ namespace CyraFen.Tests
         }
 
         [Fact]
+        public void FolderThatCannotBeListedIsClosedAndLoadRunsAgain()
+        {
+            string favorites = Ui.TempDir();
+            Write(Path.Combine(favorites, "Gone"), "Old.url", "[InternetShortcut]\r\nURL=http://old.example/\r\n");
+            Write(Path.Combine(favorites, "Kept"), "New.url", "[InternetShortcut]\r\nURL=http://new.example/\r\n");
+            Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders").SetValue("Favorites", favorites);
+            ImportFavoriteToXml importer = new ImportFavoriteToXml();
+            // the folder goes away between its opening element and the listing of its contents
+            importer.FavoriteEvent += delegate(object sender, FavoriteEventArgs e) { if (e.Favorite.StartsWith("Gone(")) Directory.Delete(Path.Combine(favorites, "Gone"), true); };
+            XmlDocument doc = new XmlDocument();
+
+            Assert.Equal(new[] { "CyraFen" }, Ui.Answer(delegate { doc.LoadXml(importer.Load()); }));
+            Assert.Empty(Column(doc, "/Folder/Folder[@name='Gone']", "path"));
+            Assert.Equal(new[] { "http://new.example/" }, Column(doc, "/Folder/Folder[@name='Kept']", "path"));
+
+            doc.LoadXml(importer.Load());
+            Assert.Equal(new[] { "Self", "Kept" }, doc.SelectNodes("/Folder/Folder").Cast<XmlElement>().Select(f => f.GetAttribute("name")));
+        }
+
+        [Fact]
         public void FolderFilesBecomeRowsPerDirectory()
         {
             string top = Ui.TempDir();
