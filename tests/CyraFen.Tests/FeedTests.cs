@@ -97,7 +97,7 @@ namespace CyraFen.Tests
 
             XmlElement recordset = (XmlElement)doc.SelectSingleNode("/Folder[@name='RSS 2.0']/Folder[@name='Example Blog']/Recordset");
             Assert.Equal("title|link|description|pubDate", recordset.GetAttribute("columnlist"));
-            Assert.Equal(new[] { "title=First post", "link=http://blog.example/1", "description=Hello <b>world</b> + friends", "pubDate=Mon, 05 Jan 2009 10:00:00 GMT" },
+            Assert.Equal(new[] { "title=First post", "link=http://blog.example/1", "description=Hello <b>world</b> & friends", "pubDate=Mon, 05 Jan 2009 10:00:00 GMT" },
                 Row(recordset.ChildNodes[0]));
             Assert.Equal(new[] { 1, 2 }, counts);
 

@@ -103,7 +103,6 @@ namespace CyraFen.SeldaZa
                             foreach (XmlNode node4 in nodeItem.ChildNodes)
                             {
                                 string inner = node4.InnerText;
-                                inner = inner.Replace("&", "+");
                                 string replace = "";
                                 inner = inner.Replace("<br />", replace);
                                 inner = inner.Replace("<br/>", replace);
