@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Security;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
@@ -92,7 +93,7 @@ namespace CyraFen.SeldaZa
                 if (m_PageList.Count > 0)
                 {
                     Queue q = new Queue();
-                    for (int i = 0; i < 1; i++)
+                    for (int i = 0; i < m_PageList.Count; i++)
                     {
                         q.Enqueue(m_PageList[i].ToString());
                     }
@@ -242,7 +243,7 @@ namespace CyraFen.SeldaZa
                 for (int i = 0; i < m_BigCategoryList.Count; i++)
                 {
                     string strBig = m_BigCategoryList[i].ToString();
-                    this.strXml = this.strXml + "<Folder name=\"" +strBig + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                    this.strXml = this.strXml + "<Folder name=\"" + SecurityElement.Escape(strBig) + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
                     for (int j = 0; j < m_CategoryList.Count; j++)
                     {
                         string strCategory = m_CategoryList[j].ToString();
@@ -252,11 +253,11 @@ namespace CyraFen.SeldaZa
                         string strBig2 = strCategory.Substring(0, n-1);
                         if(strBig2==strBig)
                         {
-                            this.strXml = this.strXml + "<Folder name=\"" + strLittle + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                            this.strXml = this.strXml + "<Folder name=\"" + SecurityElement.Escape(strLittle) + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
                           
 
                             string strColumnList = "publishtime|title|url";
-                            this.strXml = this.strXml + "<Recordset name=\"" + strLittle + "\" type=\"" + this.RecordsetType + "\" time=\"" + CyraFenUtility.NewTimeId() + "\" columnlist=\"" + strColumnList + "\">" + t;
+                            this.strXml = this.strXml + "<Recordset name=\"" + SecurityElement.Escape(strLittle) + "\" type=\"" + this.RecordsetType + "\" time=\"" + CyraFenUtility.NewTimeId() + "\" columnlist=\"" + strColumnList + "\">" + t;
 
                             for (int k = 0; k < m_VerycdList.Count; k++)
                             {
@@ -269,9 +270,9 @@ namespace CyraFen.SeldaZa
                                     sInfo = sInfo + "<Fields name=\"Rayfields\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
 
 
-                                    sInfo = sInfo + "<Field name=\"publishtime\" type=\"string\">" + item.publishtime + "</Field>" + t;
+                                    sInfo = sInfo + "<Field name=\"publishtime\" type=\"string\">" + SecurityElement.Escape(item.publishtime) + "</Field>" + t;
                                     sInfo = sInfo + "<Field name=\"title\" type=\"string\">" + item.title + "</Field>" + t;
-                                    sInfo = sInfo + "<Field name=\"url\" type=\"string\">" + item.url + "</Field>" + t;
+                                    sInfo = sInfo + "<Field name=\"url\" type=\"string\">" + SecurityElement.Escape(item.url) + "</Field>" + t;
                                     sInfo = sInfo + "</Fields>" + t;
                                     this.strXml = this.strXml + sInfo;
 

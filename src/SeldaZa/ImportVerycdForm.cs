@@ -36,7 +36,8 @@ namespace CyraFen.SeldaZa
         void OnImportClick(object sender, EventArgs e)
         {
             importButton.Enabled = false;
-            ImportVerycdToXml importer = new ImportVerycdToXml(fileName, fileType, ImportVerycdCommand.GetIndexFromSetting());
+            count = ImportVerycdCommand.GetIndexFromSetting();
+            ImportVerycdToXml importer = new ImportVerycdToXml(fileName, fileType, count);
             importer.ImportItemEvent += new ImportItemEventHandler(OnImportItemChange);
             string xml = importer.LoadXml();
             if (xml != null)
@@ -56,7 +57,8 @@ namespace CyraFen.SeldaZa
             itemList.TopIndex = itemList.Items.Count - 1;
             MsgBox.Show("Importing " + e.Item, Msg.Information);
             Application.DoEvents();
-            count = e.Count;
+            // items come with their archive number, then the rows are counted again as they are written: keep the highest number
+            count = Math.Max(count, e.Count);
         }
     }
 }

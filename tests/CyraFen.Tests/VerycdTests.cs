@@ -60,7 +60,7 @@ namespace CyraFen.Tests
             Assert.Equal("2008-01-01 10:00", doc.SelectSingleNode("/Folder/Folder[@name='电影']/Folder[@name='动作']/Recordset[@columnlist='publishtime|title|url']/Fields/Field").InnerText);
             Assert.Equal(2, doc.SelectNodes("/Folder[@name='VeryCD']/Folder/Folder[@name='流行']/Recordset/Fields").Count);
             Assert.Contains("Film One 动作片", File.ReadAllText(file));
-            Assert.Equal("4", Settings.Get("CyraFen.Verycd.Index", ""));
+            Assert.Equal("5", Settings.Get("CyraFen.Verycd.Index", ""));
             // the index is saved when the main window closes and loaded again at the next start
             workbench.Show();
             workbench.Close();
@@ -76,18 +76,26 @@ namespace CyraFen.Tests
             Directory.CreateDirectory(Path.Combine(topics, "6"));
             Directory.CreateDirectory(Path.Combine(topics, "7"));
             File.WriteAllText(Path.Combine(topics, "6", "index.html"), File.ReadAllText(Path.Combine(topics, "1", "index.html")));
-            File.WriteAllText(Path.Combine(topics, "7", "index.html"), File.ReadAllText(Path.Combine(topics, "4", "index.html")).Replace("音乐/流行", "音乐/摇滚"));
+            File.WriteAllText(Path.Combine(topics, "7", "index.html"), File.ReadAllText(Path.Combine(topics, "4", "index.html")).Replace("音乐/流行", "音乐/摇滚 &amp; 民谣"));
             // an old item fetched again would come back under the changed category
             File.WriteAllText(Path.Combine(topics, "1", "index.html"), File.ReadAllText(Path.Combine(topics, "1", "index.html")).Replace("电影/动作", "电影/旧"));
+            // a listing page that has lost its list is skipped
+            File.WriteAllText(Path.Combine(archive, "2.html"), "<html><body><p>moved</p></body></html>");
 
             Import(form);
 
             doc = Ui.Document(workbench);
             Assert.Equal(new[] { "Film One 动作片", "Film Six", "Film Three", "Song Four", "Song Seven", "Song Two" }, Titles(doc));
             Assert.Equal(2, doc.SelectNodes("/Folder/Folder[@name='电影']/Folder[@name='动作']/Recordset/Fields").Count);
-            Assert.Equal("Song Seven", doc.SelectSingleNode("/Folder/Folder[@name='音乐']/Folder[@name='摇滚']/Recordset/Fields/Field[@name='title']").InnerText);
+            Assert.Equal("Song Seven", doc.SelectSingleNode("/Folder/Folder[@name='音乐']/Folder[@name='摇滚 & 民谣']/Recordset/Fields/Field[@name='title']").InnerText);
             Assert.Empty(doc.SelectNodes("//Folder[@name='旧']"));
-            Assert.Equal("6", Settings.Get("CyraFen.Verycd.Index", ""));
+            Assert.Equal("7", Settings.Get("CyraFen.Verycd.Index", ""));
+
+            // nothing new: no item comes back twice
+            Import(form);
+
+            Assert.Equal(6, Titles(Ui.Document(workbench)).Length);
+            Assert.Equal("7", Settings.Get("CyraFen.Verycd.Index", ""));
             server.Stop();
             form.Close();
         }
@@ -110,18 +118,19 @@ namespace CyraFen.Tests
         }
 
         [Fact]
-        public void FirstPageIsImportedThroughParallelDownloads()
+        public void ArchiveIsImportedThroughParallelDownloads()
         {
             WebServer server;
-            Ui.StartWeb(out server);
+            string topic = Path.Combine(Ui.StartWeb(out server), "www.verycd.com", "topics", "3", "index.html");
+            File.WriteAllText(topic, File.ReadAllText(topic).Replace("电影/喜剧", "电影/喜剧 &amp; 动画"));
             string xml = null;
 
             Assert.Equal(new[] { "CyraFen" }, Ui.Answer(delegate { xml = new ImportVerycdToXml2("*.htm").LoadXml(); }));
 
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
-            Assert.Equal(new[] { "Film One 动作片", "Film Three", "Song Two" }, Titles(doc));
-            Assert.Equal("*.htm", ((XmlElement)doc.SelectSingleNode("/Folder[@name='VeryCD']/Folder[@name='电影']/Folder[@name='喜剧']/Recordset")).GetAttribute("type"));
+            Assert.Equal(new[] { "Film One 动作片", "Film Three", "Song Four", "Song Two" }, Titles(doc));
+            Assert.Equal("*.htm", ((XmlElement)doc.SelectSingleNode("/Folder[@name='VeryCD']/Folder[@name='电影']/Folder[@name='喜剧 & 动画']/Recordset")).GetAttribute("type"));
             server.Stop();
         }
     }

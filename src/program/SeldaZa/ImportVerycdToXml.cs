@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Security;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -126,11 +127,11 @@ namespace CyraFen.SeldaZa
                     StatusBarService.SetMessage("Reading - " + sUrl);
                    
                     String sResult = WebRequestGetAsync.ExecuteEx(sUrl, "utf-8");
-                    sPage = TrimResourceList(sResult);
 
                     XmlDocument xmlDoc = new XmlDocument();
                     try
                     {
+                        sPage = TrimResourceList(sResult);
                         xmlDoc.LoadXml(sPage);
 
                         String s = xmlDoc.DocumentElement.Attributes["start"].Value.ToString();
@@ -169,7 +170,7 @@ namespace CyraFen.SeldaZa
                 for (int i = 0; i < m_BigCategoryList.Count; i++)
                 {
                     String sBigCategory = m_BigCategoryList[i].ToString();
-                    strXml += "<Folder name=\"" + sBigCategory + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
+                    strXml += "<Folder name=\"" + SecurityElement.Escape(sBigCategory) + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
 
                     for (int j = 0; j < m_CategoryList.Count; j++)
                     {
@@ -179,9 +180,9 @@ namespace CyraFen.SeldaZa
                         String sParent = sCategory.Substring(0, index-1);
                         if (sParent == sBigCategory)
                         {
-                            strXml += "<Folder name=\"" + sCategoryName + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
+                            strXml += "<Folder name=\"" + SecurityElement.Escape(sCategoryName) + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
                             string columnList = "publishtime|title|url";
-                            strXml += "<Recordset name=\"" + sCategoryName + "\" type=\"" + RecordsetType + "\" time=\"" + CyraFenUtility.NewTimeId()
+                            strXml += "<Recordset name=\"" + SecurityElement.Escape(sCategoryName) + "\" type=\"" + RecordsetType + "\" time=\"" + CyraFenUtility.NewTimeId()
                                 + "\" columnlist=\"" + columnList + "\">" + CRLF;
 
                             for (int k = 0; k < m_VerycdList.Count; k++)
@@ -192,9 +193,9 @@ namespace CyraFen.SeldaZa
                                 {
                                     String sRayField = "";
                                     sRayField += "<Fields name=\"Rayfields\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
-                                    sRayField += "<Field name=\"publishtime\" type=\"string\">" + theVerycd.publishtime + "</Field>" + CRLF;
+                                    sRayField += "<Field name=\"publishtime\" type=\"string\">" + SecurityElement.Escape(theVerycd.publishtime) + "</Field>" + CRLF;
                                     sRayField += "<Field name=\"title\" type=\"string\">" + theVerycd.title + "</Field>" + CRLF;
-                                    sRayField += "<Field name=\"url\" type=\"string\">" + theVerycd.url + "</Field>" + CRLF;
+                                    sRayField += "<Field name=\"url\" type=\"string\">" + SecurityElement.Escape(theVerycd.url) + "</Field>" + CRLF;
                                     sRayField += "</Fields>" + CRLF;
                                     strXml += sRayField;
 
