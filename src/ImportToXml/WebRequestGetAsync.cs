@@ -34,7 +34,9 @@ namespace CyraFen.SeldaZa
             SynchronizationContext.SetSynchronizationContext(null);
             try
             {
-                state.Request.BeginGetResponse(RespCallback, state);
+                IAsyncResult result = state.Request.BeginGetResponse(RespCallback, state);
+                // an asynchronous request ignores its Timeout: abort it when no response has come by then
+                ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, TimeoutCallback, state.Request, state.Request.Timeout, true);
             }
             finally
             {
@@ -46,6 +48,14 @@ namespace CyraFen.SeldaZa
                 throw new WebException(error.Message, error);
             }
             return state.RequestData.ToString();
+        }
+
+        static void TimeoutCallback(object request, bool timedOut)
+        {
+            if (timedOut)
+            {
+                ((WebRequest)request).Abort();
+            }
         }
 
         void RespCallback(IAsyncResult ar)
