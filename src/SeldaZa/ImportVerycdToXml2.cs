@@ -19,9 +19,8 @@ namespace CyraFen.SeldaZa
             public string title;
             public string url;
         }
-        const string t = "\r\n";
         int count=0;
-        System.DateTime m_dt1;
+        System.DateTime m_StartTime;
         ArrayList m_PageList = new ArrayList();
         ArrayList m_BigCategoryList = new ArrayList();
         ArrayList m_CategoryList = new ArrayList();
@@ -32,7 +31,7 @@ namespace CyraFen.SeldaZa
         public ImportVerycdToXml2(string fileType)
             : base(fileType)
         {
-            this.RecordsetType = "*.htm";
+            this.RecordsetType = CyraFenConst.HtmlType;
         }
         public ImportVerycdToXml2(string fileType, string source)
             : base(fileType,source)
@@ -47,7 +46,7 @@ namespace CyraFen.SeldaZa
             try
             {
 
-                m_dt1 = System.DateTime.Now;
+                m_StartTime = System.DateTime.Now;
                 this.Source = verycdUrl;
                 string url = this.Source;
 
@@ -58,12 +57,12 @@ namespace CyraFen.SeldaZa
                 try
                 {
                     xmldoc.LoadXml(strXml);
-                    foreach (System.Xml.XmlElement xmlEle1 in xmldoc.DocumentElement.ChildNodes)
+                    foreach (System.Xml.XmlElement element in xmldoc.DocumentElement.ChildNodes)
                     {
 
-                        if (xmlEle1.Name == "a" && xmlEle1.Attributes["href"] != null)
+                        if (element.Name == "a" && element.Attributes["href"] != null)
                         {
-                            string strUrl = xmlEle1.Attributes["href"].Value.ToString();
+                            string strUrl = element.Attributes["href"].Value;
                             m_PageList.Add(verycdUrl + strUrl);
 
 
@@ -98,9 +97,9 @@ namespace CyraFen.SeldaZa
                         q.Enqueue(m_PageList[i].ToString());
                     }
                     Hashtable Result = null;
-                    MultiTaskPool.DoCallBack CallTrimPageList = new MultiTaskPool.DoCallBack(DelegateMessage);
-                    MultiTaskPool.ParseCallBack LogicTrimPageList = new MultiTaskPool.ParseCallBack(Static_TrimResourceList);
-                    Result = MultiTaskPool.Execute(q, LogicTrimPageList, CallTrimPageList);
+                    MultiTaskPool.DoCallBack CallTrimResourceList = new MultiTaskPool.DoCallBack(DelegateMessage);
+                    MultiTaskPool.ParseCallBack LogicTrimResourceList = new MultiTaskPool.ParseCallBack(Static_TrimResourceList);
+                    Result = MultiTaskPool.Execute(q, LogicTrimResourceList, CallTrimResourceList);
 
                     this.callEventCount = 0;
                     if (Result != null && Result.Count > 0)
@@ -122,15 +121,15 @@ namespace CyraFen.SeldaZa
 
                                 System.Xml.XmlDocument xmldoc = new System.Xml.XmlDocument();
                                 xmldoc.LoadXml(strXml);
-                                foreach (System.Xml.XmlElement xmlEle1 in xmldoc.DocumentElement.ChildNodes)
+                                foreach (System.Xml.XmlElement element in xmldoc.DocumentElement.ChildNodes)
                                 {
-                                    if (xmlEle1.Name == "a" && xmlEle1.Attributes["href"] != null)
+                                    if (element.Name == "a" && element.Attributes["href"] != null)
                                     {
-                                        string strUrl = xmlEle1.Attributes["href"].Value.ToString();
+                                        string strUrl = element.Attributes["href"].Value;
                                         m_VerycdUrlList.Add(strUrl);
-                                        m_VerycdTitleList.Add(xmlEle1.InnerText);
+                                        m_VerycdTitleList.Add(element.InnerText);
                                         this.callEventCount++;
-                                        string strInfo = strUrl + " - " + xmlEle1.InnerText;
+                                        string strInfo = strUrl + " - " + element.InnerText;
                                         OnImportItemChange(new ImportItemEventArgs(strInfo, this.callEventCount));
                                     }
                                     
@@ -152,21 +151,21 @@ namespace CyraFen.SeldaZa
                     {
                         qq.Enqueue(m_VerycdUrlList[i].ToString());
                     }
-                    Hashtable ResultQuestion = null;
+                    Hashtable ResultResourceInformation = null;
                     MultiTaskPool.DoCallBack CallTrimResourceInformation = new MultiTaskPool.DoCallBack(DelegateMessage);
                     MultiTaskPool.ParseCallBack LogicTrimResourceInformation = new MultiTaskPool.ParseCallBack(Static_TrimResourceInformation);
-                    ResultQuestion = MultiTaskPool.Execute(qq, LogicTrimResourceInformation, CallTrimResourceInformation);
+                    ResultResourceInformation = MultiTaskPool.Execute(qq, LogicTrimResourceInformation, CallTrimResourceInformation);
 
                     System.Windows.Forms.Application.DoEvents();
                     this.callEventCount = 0;
-                    if (ResultQuestion != null && ResultQuestion.Count > 0)
+                    if (ResultResourceInformation != null && ResultResourceInformation.Count > 0)
                     {
                         for(int i=0;i<m_VerycdUrlList.Count;i++)
                         {
                             try
                             {
                                 string url = m_VerycdUrlList[i].ToString();
-                                string strResult = ResultQuestion[url] as string;
+                                string strResult = ResultResourceInformation[url] as string;
 
 
                                 if (string.IsNullOrEmpty(strResult))
@@ -181,16 +180,16 @@ namespace CyraFen.SeldaZa
                                 item.title=m_VerycdTitleList[i].ToString();
                                 item.url = m_VerycdUrlList[i].ToString();
                                 int j=0;
-                                foreach (System.Xml.XmlElement xmlEle1 in xmldoc.DocumentElement.ChildNodes)
+                                foreach (System.Xml.XmlElement element in xmldoc.DocumentElement.ChildNodes)
                                 {
                                     j++;
                                     if(j==2)
                                     {
-                                        item.category=xmlEle1.InnerText;
+                                        item.category=element.InnerText;
                                     }
                                     if (j == 6)
                                     {
-                                        item.publishtime = xmlEle1.InnerText;
+                                        item.publishtime = element.InnerText;
                                         break;
 
                                     }
@@ -231,19 +230,19 @@ namespace CyraFen.SeldaZa
             try
             {
                 this.callEventCount = 0;
-                this.strXml = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" + this.strXml + t;
+                this.strXml = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" + this.strXml + CRLF;
                 // Create outer nodes
-                this.strXml = this.strXml + "<Folder name=\"VeryCD\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                this.strXml = this.strXml + "<Folder name=\"VeryCD\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
                 if (m_BigCategoryList == null || m_BigCategoryList.Count == 0 || m_CategoryList == null || m_CategoryList.Count == 0 || m_VerycdList == null || m_VerycdList.Count == 0)
                 {
-                    this.strXml = this.strXml + "</Folder>" + t;
+                    this.strXml = this.strXml + "</Folder>" + CRLF;
                     MsgBox.Show(" No VeryCD records are imported.",Msg.Information);
                     return;
                 }
                 for (int i = 0; i < m_BigCategoryList.Count; i++)
                 {
                     string strBig = m_BigCategoryList[i].ToString();
-                    this.strXml = this.strXml + "<Folder name=\"" + SecurityElement.Escape(strBig) + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                    this.strXml = this.strXml + "<Folder name=\"" + SecurityElement.Escape(strBig) + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
                     for (int j = 0; j < m_CategoryList.Count; j++)
                     {
                         string strCategory = m_CategoryList[j].ToString();
@@ -253,11 +252,11 @@ namespace CyraFen.SeldaZa
                         string strBig2 = strCategory.Substring(0, n-1);
                         if(strBig2==strBig)
                         {
-                            this.strXml = this.strXml + "<Folder name=\"" + SecurityElement.Escape(strLittle) + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                            this.strXml = this.strXml + "<Folder name=\"" + SecurityElement.Escape(strLittle) + "\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
                           
 
                             string strColumnList = "publishtime|title|url";
-                            this.strXml = this.strXml + "<Recordset name=\"" + SecurityElement.Escape(strLittle) + "\" type=\"" + this.RecordsetType + "\" time=\"" + CyraFenUtility.NewTimeId() + "\" columnlist=\"" + strColumnList + "\">" + t;
+                            this.strXml = this.strXml + "<Recordset name=\"" + SecurityElement.Escape(strLittle) + "\" type=\"" + this.RecordsetType + "\" time=\"" + CyraFenUtility.NewTimeId() + "\" columnlist=\"" + strColumnList + "\">" + CRLF;
 
                             for (int k = 0; k < m_VerycdList.Count; k++)
                             {
@@ -267,13 +266,13 @@ namespace CyraFen.SeldaZa
                                 {
                                     string sInfo = "";
 
-                                    sInfo = sInfo + "<Fields name=\"Rayfields\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + t;
+                                    sInfo = sInfo + "<Fields name=\"Rayfields\" time=\"" + CyraFenUtility.NewTimeId() + "\">" + CRLF;
 
 
-                                    sInfo = sInfo + "<Field name=\"publishtime\" type=\"string\">" + SecurityElement.Escape(item.publishtime) + "</Field>" + t;
-                                    sInfo = sInfo + "<Field name=\"title\" type=\"string\">" + item.title + "</Field>" + t;
-                                    sInfo = sInfo + "<Field name=\"url\" type=\"string\">" + SecurityElement.Escape(item.url) + "</Field>" + t;
-                                    sInfo = sInfo + "</Fields>" + t;
+                                    sInfo = sInfo + "<Field name=\"publishtime\" type=\"string\">" + SecurityElement.Escape(item.publishtime) + "</Field>" + CRLF;
+                                    sInfo = sInfo + "<Field name=\"title\" type=\"string\">" + item.title + "</Field>" + CRLF;
+                                    sInfo = sInfo + "<Field name=\"url\" type=\"string\">" + SecurityElement.Escape(item.url) + "</Field>" + CRLF;
+                                    sInfo = sInfo + "</Fields>" + CRLF;
                                     this.strXml = this.strXml + sInfo;
 
 
@@ -283,19 +282,19 @@ namespace CyraFen.SeldaZa
                                     System.Windows.Forms.Application.DoEvents();
                                 }
                             }
-                            this.strXml = this.strXml + "</Recordset>" + t;
-                            this.strXml = this.strXml + "</Folder>" + t;
+                            this.strXml = this.strXml + "</Recordset>" + CRLF;
+                            this.strXml = this.strXml + "</Folder>" + CRLF;
 
                         }
                         
                     }
-                    this.strXml = this.strXml + "</Folder>" + t;
+                    this.strXml = this.strXml + "</Folder>" + CRLF;
                 }
 
-                this.strXml = this.strXml + "</Folder>" + t;
+                this.strXml = this.strXml + "</Folder>" + CRLF;
 
-                TimeSpan t1 = System.DateTime.Now - m_dt1;
-                MessageBox.Show(callEventCount.ToString() + " of " + m_VerycdList.Count + " VeryCD records are imported. (" + t1.TotalMinutes.ToString() + " minutes)", "CyraFen");
+                TimeSpan elapsed = System.DateTime.Now - m_StartTime;
+                MessageBox.Show(callEventCount.ToString() + " of " + m_VerycdList.Count + " VeryCD records are imported. (" + elapsed.TotalMinutes.ToString() + " minutes)", "CyraFen");
             }
             catch (Exception Exc)
             {
@@ -356,8 +355,8 @@ namespace CyraFen.SeldaZa
             bool isFind = false;
             for (int i = 0; i < m_BigCategoryList.Count; i++)
             {
-                string strBigCaregory = item.category.Substring(0, item.category.IndexOf("/"));
-                if (strBigCaregory == m_BigCategoryList[i].ToString())
+                string strBigCategory = item.category.Substring(0, item.category.IndexOf("/"));
+                if (strBigCategory == m_BigCategoryList[i].ToString())
                 {
                     isFind = true;
                     break;
@@ -365,8 +364,8 @@ namespace CyraFen.SeldaZa
             }
             if (!isFind)
             {
-                string strBigCaregory = item.category.Substring(0, item.category.IndexOf("/"));
-                m_BigCategoryList.Add(strBigCaregory);
+                string strBigCategory = item.category.Substring(0, item.category.IndexOf("/"));
+                m_BigCategoryList.Add(strBigCategory);
             }
             m_BigCategoryList.Sort();
 
@@ -406,21 +405,20 @@ namespace CyraFen.SeldaZa
                     {
                         xmldoc.LoadXml(strXml);
                         int i = 0;
-                        foreach (System.Xml.XmlElement xmlEle1 in xmldoc.DocumentElement.ChildNodes)
+                        foreach (System.Xml.XmlElement element in xmldoc.DocumentElement.ChildNodes)
                         {
                             i++;
                             if (i == 2)
                             {
-                                item.category = xmlEle1.InnerText;
+                                item.category = element.InnerText;
                             }
                             if (i == 6)
                             {
-                                item.publishtime = xmlEle1.InnerText;
+                                item.publishtime = element.InnerText;
                                 break;
                             }
                         }
                         AddVerycdItem(item);
-                        string strFile = "c:\\verycd\\" + sTitle + ".mht";
                     }
                     catch (Exception Exc)
                     {
@@ -437,7 +435,7 @@ namespace CyraFen.SeldaZa
         }
 
 
-        #region Mutithread
+        #region Multithread
         //MultiThread
         private static void DelegateMessage(string s)
         {
@@ -466,8 +464,8 @@ namespace CyraFen.SeldaZa
                 strXml = "<?xml version='1.0' encoding='utf-8'?>" + strHtml;
                 int i2 = strXml.IndexOf("<ol id=\"archiveResourceList\"");
                 strXml = strXml.Substring(i2, strXml.Length - i2);
-                int i5 = strXml.IndexOf("<div");
-                strXml = strXml.Substring(0, i5 - 1);
+                int i3 = strXml.IndexOf("<div");
+                strXml = strXml.Substring(0, i3 - 1);
                 strXml = strXml.Replace("\n", "");
                 strXml = strXml.Replace("<li>", "");
                 strXml = strXml.Replace("</li>", "");
@@ -498,12 +496,12 @@ namespace CyraFen.SeldaZa
                     return null;
                 }
                 strXml = strXml.Substring(i2, strXml.Length - i2);
-                int i5 = strXml.IndexOf("<dt>最新更新时间");
-                if(i5==-1)
+                int i3 = strXml.IndexOf("<dt>最新更新时间");
+                if(i3==-1)
                 {
                     return null;
                 }
-                strXml = strXml.Substring(0, i5-1);
+                strXml = strXml.Substring(0, i3-1);
                 
                 strXml = strXml.Replace("\n", "");
 
@@ -533,12 +531,12 @@ namespace CyraFen.SeldaZa
                 return null;
             }
             strXml = strXml.Substring(i2, strXml.Length - i2);
-            int i5 = strXml.IndexOf("<dt>最新更新时间");
-            if (i5 == -1)
+            int i3 = strXml.IndexOf("<dt>最新更新时间");
+            if (i3 == -1)
             {
                 return null;
             }
-            strXml = strXml.Substring(0, i5 - 1);
+            strXml = strXml.Substring(0, i3 - 1);
 
             strXml = strXml.Replace("\n", "");
 
@@ -555,8 +553,8 @@ namespace CyraFen.SeldaZa
             string strXml = "<?xml version='1.0' encoding='utf-8'?>" + strHtml;
             int i2 = strXml.IndexOf("<dl id=\"archivePageList\">");
             strXml = strXml.Substring(i2, strXml.Length - i2);
-            int i5 = strXml.IndexOf("</div>");
-            strXml = strXml.Substring(0, i5 - 1);
+            int i3 = strXml.IndexOf("</div>");
+            strXml = strXml.Substring(0, i3 - 1);
             strXml = strXml.Replace("\n", "");
             strXml = strXml.Replace("<dd>", "");
             strXml = strXml.Replace("</dd>", "");
@@ -570,8 +568,8 @@ namespace CyraFen.SeldaZa
             string strXml = "<?xml version='1.0' encoding='utf-8'?>" + strHtml;
             int i2 = strXml.IndexOf("<ol id=\"archiveResourceList\"");
             strXml = strXml.Substring(i2, strXml.Length - i2);
-            int i5 = strXml.IndexOf("<div");
-            strXml = strXml.Substring(0, i5 - 1);
+            int i3 = strXml.IndexOf("<div");
+            strXml = strXml.Substring(0, i3 - 1);
             strXml = strXml.Replace("\n", "");
             strXml = strXml.Replace("<li>", "");
             strXml = strXml.Replace("</li>", "");
