@@ -28,7 +28,7 @@ namespace CyraFen.SeldaZa
             : base(fileType)
         {
             FileName = fileName;
-            RecordsetType = "*.htm";
+            RecordsetType = CyraFenConst.HtmlType;
             
             VerycdIndex = verycdIndex;
         }
@@ -64,20 +64,20 @@ namespace CyraFen.SeldaZa
                         XmlNode node = xmlDoc.DocumentElement.ChildNodes[i];
                         if (node.Name == "a" && node.Attributes["href"] != null)
                         {
-                            String sRange = node.InnerText.ToString().Trim();
+                            String sRange = node.InnerText.Trim();
                             sRange = sRange.Substring(3);
                             String[] ss = sRange.Split('-');
-                            int v2 = Convert.ToInt32(ss[0]);
-                            int v3 = Convert.ToInt32(ss[1]);
-                            if (v3 > VerycdCount)
+                            int rangeStart = Convert.ToInt32(ss[0]);
+                            int rangeEnd = Convert.ToInt32(ss[1]);
+                            if (rangeEnd > VerycdCount)
                             {
-                                VerycdCount = v3;
+                                VerycdCount = rangeEnd;
                             }
 
-                            if ((v2 > VerycdIndex)
-                                || (v2 <= VerycdIndex && VerycdIndex <= v3))
+                            if ((rangeStart > VerycdIndex)
+                                || (rangeStart <= VerycdIndex && VerycdIndex <= rangeEnd))
                             {
-                                String sValue = node.Attributes["href"].Value.ToString();
+                                String sValue = node.Attributes["href"].Value;
                                 m_PageList.Add(verycdUrl + sValue);
 
                                 matched = true;
@@ -134,7 +134,7 @@ namespace CyraFen.SeldaZa
                         sPage = TrimResourceList(sResult);
                         xmlDoc.LoadXml(sPage);
 
-                        String s = xmlDoc.DocumentElement.Attributes["start"].Value.ToString();
+                        String s = xmlDoc.DocumentElement.Attributes["start"].Value;
                         int start = Convert.ToInt32(s);
 
                         callEventCount = 0;
@@ -145,12 +145,12 @@ namespace CyraFen.SeldaZa
                                 XmlNode node = xmlDoc.DocumentElement.ChildNodes[j];
                                 if (node.Name == "a" && node.Attributes["href"] != null)
                                 {
-                                    String strUrl = node.Attributes["href"].Value.ToString();
+                                    String strUrl = node.Attributes["href"].Value;
 
                                     ParseResourceInformation(node.InnerText, strUrl);
 
                                     callEventCount = start + j;
-                                    String sInfo = "[" + Convert.ToInt32(callEventCount) + "-" + VerycdCount.ToString() + "]" + node.InnerText;
+                                    String sInfo = "[" + callEventCount + "-" + VerycdCount.ToString() + "]" + node.InnerText;
                                     OnImportItemChange(new ImportItemEventArgs(sInfo, callEventCount));
                                 }
                             }
@@ -239,7 +239,7 @@ namespace CyraFen.SeldaZa
 
                 foreach (XmlElement folder in xmlDoc.DocumentElement.ChildNodes)
                 {
-                    String bigCategoryName = folder.Attributes["name"].Value.ToString();
+                    String bigCategoryName = folder.Attributes["name"].Value;
                     if (!m_BigCategoryList.Contains(bigCategoryName))
                     {
                         m_BigCategoryList.Add(bigCategoryName);
@@ -247,7 +247,7 @@ namespace CyraFen.SeldaZa
 
                     foreach (XmlElement subfolder in folder.ChildNodes)
                     {
-                        String subfolderName = subfolder.Attributes["name"].Value.ToString();
+                        String subfolderName = subfolder.Attributes["name"].Value;
 
                         subfolderName = bigCategoryName + "/" + subfolderName;
 
@@ -271,9 +271,9 @@ namespace CyraFen.SeldaZa
 
                             VerycdItem info = new VerycdItem();
 
-                            info.publishtime = node.ChildNodes[0].InnerText.ToString();
-                            info.title = node.ChildNodes[1].InnerText.ToString();
-                            info.url = node.ChildNodes[2].InnerText.ToString();
+                            info.publishtime = node.ChildNodes[0].InnerText;
+                            info.title = node.ChildNodes[1].InnerText;
+                            info.url = node.ChildNodes[2].InnerText;
                             info.category = subfolderName;
 
                             if (!m_VerycdList.Contains(info))
@@ -350,16 +350,16 @@ namespace CyraFen.SeldaZa
                     xmlDoc.LoadXml(sElement);
 
                     int index = 0;
-                    foreach (XmlElement chileNode in xmlDoc.DocumentElement.ChildNodes)
+                    foreach (XmlElement childNode in xmlDoc.DocumentElement.ChildNodes)
                     {
                         index++;
                         if (index == 2)
                         {
-                            verycdItem.category = chileNode.InnerText;
+                            verycdItem.category = childNode.InnerText;
                         }
                         if (index == 6)
                         {
-                            verycdItem.publishtime = chileNode.InnerText;
+                            verycdItem.publishtime = childNode.InnerText;
                             break;
                         }
                     }
