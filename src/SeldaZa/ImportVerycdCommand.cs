@@ -14,7 +14,7 @@ namespace CyraFen.SeldaZa
 {
     public class ImportVerycdCommand : AbstractMenuCommand
     {
-        protected string FileType = "*.htm";
+        protected string FileType = CyraFenConst.HtmlType;
         protected int Count;
 
         public override void Run()
@@ -46,10 +46,10 @@ namespace CyraFen.SeldaZa
             return Convert.ToInt32(properties.Get<string>("CyraFen.Verycd.Index", "0"));
         }
 
-        internal static void SaveIndexToSetting(int v)
+        internal static void SaveIndexToSetting(int index)
         {
             ICSharpCode.Core.Properties properties = PropertyService.Get<ICSharpCode.Core.Properties>("CyraFen", new ICSharpCode.Core.Properties());
-            properties.Set<string>("CyraFen.Verycd.Index", v.ToString());
+            properties.Set<string>("CyraFen.Verycd.Index", index.ToString());
         }
 
         void OnImportItemChange(object Sender, ImportItemEventArgs e)
@@ -140,8 +140,7 @@ namespace CyraFen.SeldaZa
 
         protected virtual string ReadXml()
         {
-            string matchedUrl = null;
-            return matchedUrl;
+            return null;
         }
 
         protected virtual void BuildXml()
