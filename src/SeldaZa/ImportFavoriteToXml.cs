@@ -42,7 +42,7 @@ namespace CyraFen.SeldaZa
 
         string strFavoritesPath = "";
         string strXml = "";
-		const string t="\r\n";
+		const string CRLF="\r\n";
       
 
         int count;
@@ -83,16 +83,16 @@ namespace CyraFen.SeldaZa
                 {
                     callEventCount++;
                     OnFavoriteChange(new FavoriteEventArgs(aobjDirInfo.Name + "(" + aobjDirInfo.FullName + ")", callEventCount));
-                    strXml = strXml + "<" + CyraFenConst.Folder + " " + CyraFenConst.Name + "='" + CyraFenConst.Self + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "'>" + t;
+                    strXml = strXml + "<" + CyraFenConst.Folder + " " + CyraFenConst.Name + "='" + CyraFenConst.Self + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "'>" + CRLF;
                     LoadFavoritesFromPath(aobjDirInfo.FullName);
-                    strXml = strXml + "</" + CyraFenConst.Folder + ">" + t;
+                    strXml = strXml + "</" + CyraFenConst.Folder + ">" + CRLF;
                 }
                 foreach (DirectoryInfo subDir in aobjDirInfo.GetDirectories())
                 {
                     callEventCount++;
                     OnFavoriteChange(new FavoriteEventArgs(subDir.Name + "(" + subDir.FullName + ")", callEventCount));
                     string strDir = subDir.Name.Replace("&", "&amp;").Replace("'", "&apos;");
-                    strXml = strXml + "<" + CyraFenConst.Folder + " " + CyraFenConst.Name + "='" + strDir + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "'>" + t;
+                    strXml = strXml + "<" + CyraFenConst.Folder + " " + CyraFenConst.Name + "='" + strDir + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "'>" + CRLF;
                     try
                     {
                         if (subDir.GetDirectories().Length == 0)
@@ -110,7 +110,7 @@ namespace CyraFen.SeldaZa
                         MsgBox.Show(Exc.Message, Msg.Error);
                     }
 
-                    strXml = strXml + "</" + CyraFenConst.Folder + ">" + t;
+                    strXml = strXml + "</" + CyraFenConst.Folder + ">" + CRLF;
                 }
             }
             catch (Exception Exc)
@@ -125,18 +125,18 @@ namespace CyraFen.SeldaZa
             try
             {
                 //write xml start
-                strXml = strXml + "<" + CyraFenConst.Recordset + " " + CyraFenConst.Name + "='FavoritesUrl' " + CyraFenConst.Type + "='*.htm' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.ColumnList + "='" + CyraFenConst.Name + "|" + CyraFenConst.Path + "' " + CyraFenConst.PreviewColumn + "='1' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "' >" + t;
+                strXml = strXml + "<" + CyraFenConst.Recordset + " " + CyraFenConst.Name + "='FavoritesUrl' " + CyraFenConst.Type + "='" + CyraFenConst.HtmlType + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.ColumnList + "='" + CyraFenConst.Name + "|" + CyraFenConst.Path + "' " + CyraFenConst.PreviewColumn + "='1' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "' >" + CRLF;
                 //write xml end
 
-                DirectoryInfo dirQuickLaunch = new DirectoryInfo(astrPath);
+                DirectoryInfo dirFavorites = new DirectoryInfo(astrPath);
 
 
-                if (dirQuickLaunch.GetFiles("*.url").Length > 0)
+                if (dirFavorites.GetFiles("*.url").Length > 0)
                 {
 
 
 
-                    foreach (FileInfo fileUrl in dirQuickLaunch.GetFiles("*.url"))
+                    foreach (FileInfo fileUrl in dirFavorites.GetFiles("*.url"))
                     {
                         if (fileUrl.Name.IndexOf(".url") > 0)
                         {
@@ -149,14 +149,14 @@ namespace CyraFen.SeldaZa
                                 strUrl = strUrl.Replace("&", "&amp;");
                                 string strModifiedTime = ini.IniReadValue("InternetShortcut", "Modified");
                                 //write xml start
-                                strXml = strXml + "      <" + CyraFenConst.Fields + " " + CyraFenConst.Name + "='" + System.Convert.ToString(intIndex) + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "'>" + t;
+                                strXml = strXml + "      <" + CyraFenConst.Fields + " " + CyraFenConst.Name + "='" + System.Convert.ToString(intIndex) + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "'>" + CRLF;
 
-                                strXml = strXml + "        <" + CyraFenConst.Field + " " + CyraFenConst.Name + "='" + CyraFenConst.Name + "' " + CyraFenConst.Type + "='string'>" + name + "</" + CyraFenConst.Field + ">" + t;
+                                strXml = strXml + "        <" + CyraFenConst.Field + " " + CyraFenConst.Name + "='" + CyraFenConst.Name + "' " + CyraFenConst.Type + "='string'>" + name + "</" + CyraFenConst.Field + ">" + CRLF;
 
 
-                                strXml = strXml + "        <" + CyraFenConst.Field + " " + CyraFenConst.Name + "='" + CyraFenConst.Path + "' " + CyraFenConst.Type + "='string'>" + strUrl + "</" + CyraFenConst.Field + ">" + t;
+                                strXml = strXml + "        <" + CyraFenConst.Field + " " + CyraFenConst.Name + "='" + CyraFenConst.Path + "' " + CyraFenConst.Type + "='string'>" + strUrl + "</" + CyraFenConst.Field + ">" + CRLF;
                                 
-                                strXml = strXml + "      </" + CyraFenConst.Fields + ">" + t;
+                                strXml = strXml + "      </" + CyraFenConst.Fields + ">" + CRLF;
 
 
                                 //write xml end
