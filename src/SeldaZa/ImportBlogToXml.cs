@@ -38,8 +38,8 @@ namespace CyraFen.SeldaZa
                     strXml = null;
                     return;
                 }
-                XmlNode node1 = nodeRss.ChildNodes[0];
-                if (node1 == null)
+                XmlNode nodeChannel = nodeRss.ChildNodes[0];
+                if (nodeChannel == null)
                 {
                     strXml = null;
                     return;
@@ -48,17 +48,17 @@ namespace CyraFen.SeldaZa
                 strXml = "<?xml version='1.0' ?>" + strXml;
                 strXml = strXml + "<" + CyraFenConst.Folder + " " + CyraFenConst.Name + "='RSS 2.0' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() +
                     "' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "' >\r\n";
-                XmlNodeList nodeList1 = node1.ChildNodes;
+                XmlNodeList channelNodes = nodeChannel.ChildNodes;
 
                 string folderName=CyraFenConst.CyraFen;
-                if (nodeList1.Count > 0)
+                if (channelNodes.Count > 0)
                 {
-                    foreach (XmlNode node2 in nodeList1)
+                    foreach (XmlNode nodeChannelChild in channelNodes)
                     {
                        
-                        if (node2.Name.ToLower() == "title")
+                        if (nodeChannelChild.Name.ToLower() == "title")
                         {
-                            folderName = node2.InnerText;
+                            folderName = nodeChannelChild.InnerText;
                             if (string.IsNullOrEmpty(folderName))
                             {
                                 folderName = CyraFenConst.CyraFen;
@@ -76,33 +76,33 @@ namespace CyraFen.SeldaZa
 
                 strXml = strXml + "<" + CyraFenConst.Folder + " " + CyraFenConst.Name + "='" + folderName + "' " + CyraFenConst.Time + "='" +
                     CyraFenUtility.NewTimeId() + "' " + CyraFenConst.Id + "='" +CyraFenUtility.NewTagId() + "' >\r\n";
-                if (nodeList1.Count > 0)
+                if (channelNodes.Count > 0)
                 {
-                    string fileds = "";
-                    int lastIndex = nodeList1.Count - 1;
+                    string fields = "";
+                    int lastIndex = channelNodes.Count - 1;
                     int infoIndex = 0;
-                    foreach (XmlNode node3 in nodeList1[lastIndex].ChildNodes)
+                    foreach (XmlNode nodeColumn in channelNodes[lastIndex].ChildNodes)
                     {
-                        fileds = fileds + node3.Name.ToString();
-                        if (infoIndex != nodeList1[lastIndex].ChildNodes.Count - 1)
-                            fileds += "|";
+                        fields = fields + nodeColumn.Name;
+                        if (infoIndex != channelNodes[lastIndex].ChildNodes.Count - 1)
+                            fields += "|";
                         infoIndex++;
                     }
 
                     strXml = strXml + "<" + CyraFenConst.Recordset + " " + CyraFenConst.Name + "='" + folderName + "' " + CyraFenConst.Type + "='" + RecordsetType
-                        + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.ColumnList + "='" + fileds
+                        + "' " + CyraFenConst.Time + "='" + CyraFenUtility.NewTimeId() + "' " + CyraFenConst.ColumnList + "='" + fields
                         + "' " + CyraFenConst.PreviewColumn + "='0' " + CyraFenConst.Id + "='" + CyraFenUtility.NewTagId() + "' >\r\n";
 
-                    foreach (XmlNode nodeItem in nodeList1)
+                    foreach (XmlNode nodeItem in channelNodes)
                     {
                         if (nodeItem.Name.ToLower() == "item")
                         {
                             string recordTemp = "";
                             recordTemp = recordTemp + "<" + CyraFenConst.Fields + " " + CyraFenConst.Name + "='0' "+CyraFenConst.Time+"='"+CyraFenUtility.NewTimeId() +"' "+
                                 CyraFenConst.Id+"='"+CyraFenUtility.NewTagId()+"'>\r\n";
-                            foreach (XmlNode node4 in nodeItem.ChildNodes)
+                            foreach (XmlNode nodeField in nodeItem.ChildNodes)
                             {
-                                string inner = node4.InnerText;
+                                string inner = nodeField.InnerText;
                                 string replace = "";
                                 inner = inner.Replace("<br />", replace);
                                 inner = inner.Replace("<br/>", replace);
@@ -110,7 +110,7 @@ namespace CyraFen.SeldaZa
                                 inner = inner.Replace("<br >", replace);
                                 inner = SecurityElement.Escape(inner);
 
-                                recordTemp = recordTemp + "<" + CyraFenConst.Field + " " + CyraFenConst.Name + "='" + node4.Name + "' " + CyraFenConst.Type + "='string'>" + 
+                                recordTemp = recordTemp + "<" + CyraFenConst.Field + " " + CyraFenConst.Name + "='" + nodeField.Name + "' " + CyraFenConst.Type + "='string'>" + 
                                     inner + "</"+ CyraFenConst.Field+ ">\r\n";
                             }
                             recordTemp = recordTemp + "</"+ CyraFenConst.Fields + ">\r\n";
