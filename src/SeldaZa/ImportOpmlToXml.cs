@@ -98,8 +98,8 @@ namespace CyraFen.SeldaZa
 
             string columnList = "Type|Text|Description|HtmlUrl|XmlUrl";
             string columnType = CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType;
-            string columnWidth = "3";
-            XmlNode nodeRs = CyraFenUtility.AddRecordsetNode(xmlDoc, sFolderTitle, RecordsetType, columnList, columnType, columnWidth);
+            string previewColumn = "3";
+            XmlNode nodeRs = CyraFenUtility.AddRecordsetNode(xmlDoc, sFolderTitle, RecordsetType, columnList, columnType, previewColumn);
             ndFolder.AppendChild(nodeRs);
 
             foreach (Raccoom.Xml.OpmlOutline item in collection)
@@ -114,11 +114,11 @@ namespace CyraFen.SeldaZa
                 if (item.XmlUrl == null) item.XmlUrl = "";
 
 
-                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Type", item.Type.ToString());
-                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Text", item.Text.ToString());
-                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Description", item.Description.ToString());
-                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "HtmlUrl", item.HtmlUrl.ToString());
-                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "XmlUrl", item.XmlUrl.ToString());
+                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Type", item.Type);
+                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Text", item.Text);
+                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Description", item.Description);
+                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "HtmlUrl", item.HtmlUrl);
+                CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "XmlUrl", item.XmlUrl);
 
                 callEventCount++;
                 OnImportItemChange(new ImportItemEventArgs(callEventCount.ToString(), callEventCount));

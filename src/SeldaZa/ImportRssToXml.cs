@@ -74,8 +74,8 @@ namespace CyraFen.SeldaZa
                 string columnList = "Category|Title|Description|Author|PubDate|Link|Comments";
                 string columnType = CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType + "|"
                                     + CyraFenConst.TextBoxColumnType + "|" + CyraFenConst.TextBoxColumnType;
-                string columnWidth = "2";
-                XmlNode nodeRs = CyraFenUtility.AddRecordsetNode(xmlDoc, title, RecordsetType, columnList, columnType, columnWidth);
+                string previewColumn = "2";
+                XmlNode nodeRs = CyraFenUtility.AddRecordsetNode(xmlDoc, title, RecordsetType, columnList, columnType, previewColumn);
                 ndFolder.AppendChild(nodeRs);
 
                 foreach (Raccoom.Xml.RssItem item in channel.Items)
@@ -95,13 +95,13 @@ namespace CyraFen.SeldaZa
                     XmlNode ndFields = CyraFenUtility.AddFieldsNode(xmlDoc, title);
                     nodeRs.AppendChild(ndFields);
 
-                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Category", item.Category.ToString());
-                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Title", item.Title.ToString());
-                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Description", item.Description.ToString());
-                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Author", item.Author.ToString());
+                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Category", item.Category);
+                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Title", item.Title);
+                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Description", item.Description);
+                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Author", item.Author);
                     CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "PubDate", item.PubDate.ToString());
-                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Link", item.Link.ToString());
-                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Comments", item.Comments.ToString());
+                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Link", item.Link);
+                    CyraFenUtility.AddFieldNode(xmlDoc, ndFields, "Comments", item.Comments);
 
                     callEventCount++;
                     OnImportItemChange(new ImportItemEventArgs(callEventCount.ToString(), callEventCount));
