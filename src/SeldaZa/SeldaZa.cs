@@ -171,9 +171,9 @@ namespace CyraFen.SeldaZa
 			try{
 				string Metadata = CyraFenConst.Name+"|"	+CyraFenConst.Type+"|"+CyraFenConst.Size+"|"+CyraFenConst.Time+"|"+CyraFenConst.Path;
 				string Datalist = CyraFenConst.TextBoxColumnType+"|"+CyraFenConst.TextBoxColumnType+"|"+CyraFenConst.TextBoxColumnType+"|"+CyraFenConst.TextBoxColumnType+"|"+CyraFenConst.TextBoxColumnType;
-				string RowsPerPage = "4";
+				string PreviewColumn = "4";
 				
-				XmlNode xmlNodeRecordset = CyraFenUtility.AddRecordsetNode(xmlDoc,CyraFenConst.File,RecordsetType,Metadata,Datalist,RowsPerPage);
+				XmlNode xmlNodeRecordset = CyraFenUtility.AddRecordsetNode(xmlDoc,CyraFenConst.File,RecordsetType,Metadata,Datalist,PreviewColumn);
 				folderNode.AppendChild(xmlNodeRecordset);
 				
 				DirectoryInfo dirInfo = new DirectoryInfo(astrPath);
@@ -274,14 +274,14 @@ namespace CyraFen.SeldaZa
 			Customize();
 			
 			//处理日历数据
-			ImportCalendarToXml excelimporttoxml = new ImportCalendarToXml(FileType,columnList);
-			excelimporttoxml.ImportItemEvent += new ImportItemEventHandler(OnImportItemChange);
-			string strXml = excelimporttoxml.LoadXml();
+			ImportCalendarToXml calendarImporter = new ImportCalendarToXml(FileType,columnList);
+			calendarImporter.ImportItemEvent += new ImportItemEventHandler(OnImportItemChange);
+			string strXml = calendarImporter.LoadXml();
 
 			//需要符合标准"<?xml version='1.0'?>"
-			XmlDocument xmldoc1 = new XmlDocument();
-			xmldoc1.LoadXml(strXml);
-			xmldoc1.Save(ResultXml);
+			XmlDocument xmlDoc = new XmlDocument();
+			xmlDoc.LoadXml(strXml);
+			xmlDoc.Save(ResultXml);
 			
 			//打开文件，加载到新视图
 			CyraFenService.OpenCyraFen(ResultXml);
