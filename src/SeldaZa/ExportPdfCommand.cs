@@ -74,7 +74,7 @@ namespace CyraFen.SeldaZa
 				Application.DoEvents();
 											
 				property.FileName = Path.GetFullPath(Application.StartupPath + "\\..\\xml\\cyrafen.pdf");	
-				property.PdfTitle =rootNode.Attributes[CyraFenConst.Name].Value.ToString();
+				property.PdfTitle =rootNode.Attributes[CyraFenConst.Name].Value;
 				property.Author = "author@mail.example";
 				property.Subject = "CyraFen";
 				property.Title = DateTime.Now.ToString();
@@ -249,30 +249,29 @@ namespace CyraFen.SeldaZa
 		
 		private void WritePdfSectionTableEx(Section section,XmlNode xmlNode)
 		{
-			XmlNode myXmlNode = xmlNode;
-			if(myXmlNode.Name == CyraFenConst.Recordset)
+			if(xmlNode.Name == CyraFenConst.Recordset)
 			{
-				if((myXmlNode.Attributes[CyraFenConst.Type]) != null && ((myXmlNode.Attributes[CyraFenConst.Type]).Value) == CyraFenConst.HtmlType)
+				if((xmlNode.Attributes[CyraFenConst.Type]) != null && ((xmlNode.Attributes[CyraFenConst.Type]).Value) == CyraFenConst.HtmlType)
 				{
-					string recordsetColumnList = myXmlNode.Attributes[CyraFenConst.ColumnList].Value.ToString();
-					int pdfWebpageIndex = Convert.ToInt32(myXmlNode.Attributes[CyraFenConst.PreviewColumn].Value);
+					string recordsetColumnList = xmlNode.Attributes[CyraFenConst.ColumnList].Value;
+					int pdfWebpageIndex = Convert.ToInt32(xmlNode.Attributes[CyraFenConst.PreviewColumn].Value);
 					string[] labelItemArray = recordsetColumnList.Split(new char[] { '|' });
 					int cellCount = labelItemArray.Length;
-					int recordCount = myXmlNode.ChildNodes.Count;
+					int recordCount = xmlNode.ChildNodes.Count;
 					
 					section.Add(new Phrase("\n"));
 					for (int j=0; j<recordCount; j++)
 					{
 						for (int k=0; k<cellCount; k++)
 						{
-							section.Add(new Phrase(myXmlNode.ChildNodes[j].ChildNodes[k].Attributes[CyraFenConst.Name].Value + ": ",pdfSectionFont));
-							section.Add(new Phrase(myXmlNode.ChildNodes[j].ChildNodes[k].InnerText, pdfSectionFont));
+							section.Add(new Phrase(xmlNode.ChildNodes[j].ChildNodes[k].Attributes[CyraFenConst.Name].Value + ": ",pdfSectionFont));
+							section.Add(new Phrase(xmlNode.ChildNodes[j].ChildNodes[k].InnerText, pdfSectionFont));
 							section.Add(new Phrase("\n"));
 						}
 
 
 						string sHtmlPageImage = Path.GetFullPath(Application.StartupPath + "\\..\\xml\\infovistapdf.png");
-						string sHtmlPageUrl = myXmlNode.ChildNodes[j].ChildNodes[pdfWebpageIndex].InnerText;
+						string sHtmlPageUrl = xmlNode.ChildNodes[j].ChildNodes[pdfWebpageIndex].InnerText;
 						CyraFenProgressBar.SetProgress(sHtmlPageUrl);
 						CyraFenProgressBar.progressBar.Value= (CyraFenProgressBar.progressBar.Value+10)%100;
 						CaptureWebPage(sHtmlPageImage, sHtmlPageUrl);
@@ -353,14 +352,13 @@ namespace CyraFen.SeldaZa
 			{
 				section.BookmarkOpen = true;
 				
-				XmlNode myXmlNode = xmlNode;
-				if(myXmlNode.Name == CyraFenConst.Recordset)
+				if(xmlNode.Name == CyraFenConst.Recordset)
 				{
-					string recordsetColumnList = myXmlNode.Attributes[CyraFenConst.ColumnList].Value.ToString();
+					string recordsetColumnList = xmlNode.Attributes[CyraFenConst.ColumnList].Value;
 					string[] labelItemArray = recordsetColumnList.Split(new char[] { '|' });
 					int cellCount = labelItemArray.Length;
 
-					int recordCount = myXmlNode.ChildNodes.Count;
+					int recordCount = xmlNode.ChildNodes.Count;
 					if(cellCount<=0 || recordCount<=0)
 						return;
 				
@@ -371,9 +369,9 @@ namespace CyraFen.SeldaZa
 					float width = table.TotalWidth / cellCount;
 					float[] columnsWidth = new float[cellCount];
 					string columnsWidthValueList = null;
-					if(myXmlNode.Attributes[CyraFenConst.ColumnWidthList] != null)
+					if(xmlNode.Attributes[CyraFenConst.ColumnWidthList] != null)
 					{
-						columnsWidthValueList = myXmlNode.Attributes[CyraFenConst.ColumnWidthList].Value;
+						columnsWidthValueList = xmlNode.Attributes[CyraFenConst.ColumnWidthList].Value;
 					}
 					
 					if(string.IsNullOrEmpty(columnsWidthValueList))
@@ -411,7 +409,7 @@ namespace CyraFen.SeldaZa
 					table.TotalWidth = columnsWidth[0];
 
 					
-					string folderSectionTitle = myXmlNode.ParentNode.Attributes[CyraFenConst.Name].Value;
+					string folderSectionTitle = xmlNode.ParentNode.Attributes[CyraFenConst.Name].Value;
 					PdfPCell header = new PdfPCell(new Phrase(folderSectionTitle,pdfTableHeaderFont));
 
 					header.HorizontalAlignment = Element.ALIGN_CENTER;
@@ -432,14 +430,14 @@ namespace CyraFen.SeldaZa
 					{
 						for (int k=0; k<cellCount; k++)
 						{
-							string cellText = myXmlNode.ChildNodes[j].ChildNodes[k].InnerText;
+							string cellText = xmlNode.ChildNodes[j].ChildNodes[k].InnerText;
 
 							PdfPCell cell = new PdfPCell(new Phrase(cellText, pdfTableCellFont));
 							cell.BackgroundColor = new BaseColor(property.TableCellBackgroundColor); 
 							cell.Colspan = 1; 
 							table.AddCell(cell);
 						}
-						CyraFenProgressBar.SetProgress(myXmlNode.Name + " - " + j.ToString());
+						CyraFenProgressBar.SetProgress(xmlNode.Name + " - " + j.ToString());
 					}
 
 
